@@ -10,6 +10,8 @@ namespace Zalbevan
 
     public partial class SystemActions
     {
+        public const String SystemLockActionParameter = "system_lock";
+
         /// <summary>
         /// Built on the first GetCommandParameters call and reused afterwards, so every call
         /// returns the same array instance.

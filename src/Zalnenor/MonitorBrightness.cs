@@ -49,7 +49,7 @@ namespace Zalnenor
 
             var scope = new ManagementScope("root\\WMI");
 
-            var query = new ObjectQuery("SELECT * FROM WmiMonitorBrightness");
+            var query = new ObjectQuery("SELECT * FROM WmiMonitorBrightnessMethods");
 
             using (var searcher = new ManagementObjectSearcher(scope, query))
             {

@@ -15,6 +15,8 @@ namespace Zalbevan.DefaultWinPlugin
 
     public partial class DefaultWinPlugin : SystemPlugin
     {
+        public const String ResourcesRootNamespace = "Zalbevan.DefaultWinPlugin.Resources.";
+
         /// <summary>
         /// Guards ActivateMenuBar so only one Alt press-and-release sequence runs at a time.
         /// </summary>

@@ -349,6 +349,12 @@ namespace Zalbevan.DefaultWinPlugin
         }
 
         /// <summary>
+        /// A session instance identifier starts with the id of the endpoint it plays on.
+        /// </summary>
+        private static Boolean BelongsToEndpoint(IAudioSession session, String deviceId)
+            => !String.IsNullOrEmpty(deviceId) && session.InstanceIdentifier?.StartsWith(deviceId, StringComparison.OrdinalIgnoreCase) == true;
+
+        /// <summary>
         /// Dispose failures are logged and swallowed so the caller's loop keeps going.
         /// </summary>
         private static void SafeDisposeSession(IAudioSession session)

@@ -118,6 +118,17 @@ namespace Zalbevan.DefaultWinPlugin
             return inputDeviceChanged || outputDeviceChanged;
         }
 
+        /// <summary>
+        /// The endpoint held for the flow; it stays owned by this object.
+        /// </summary>
+        public IAudioEndpoint GetDefaultDevice(Boolean inputDevice)
+        {
+            lock (this._lock)
+            {
+                return this._endpoints[inputDevice ? 0 : 1];
+            }
+        }
+
         private Boolean UpdateDefaultInputDevice(Boolean raise, Boolean forceUpdate)
         {
             return this.UpdateDefaultDevice(true, raise, forceUpdate);
