@@ -282,7 +282,7 @@ namespace Zalbevan.DefaultWinPlugin
                             var processIdentifier = session.InstanceIdentifier;
 
                             // In case of sessions that get re-created (expired) we might have duplicates
-                            if (this._applications.ContainsKey(processIdentifier) || dictionary.ContainsKey(processIdentifier))
+                            if (dictionary.ContainsKey(processIdentifier))
                             {
                                 SafeDisposeSession(session);
                                 continue;
