@@ -60,7 +60,7 @@ namespace DefaultWinPlugin.Tests
         }
 
         [Fact]
-        public void MenuBar_PressesAndReleasesLeftAlt_AndDropsAnOverlappingPress()
+        public async Task MenuBar_PressesAndReleasesLeftAlt_AndDropsAnOverlappingPress()
         {
             Assert.Matches("key LALT down modifiers None.*\n.*key LALT up modifiers None", this.Run("run menubar"));
 
@@ -70,7 +70,7 @@ namespace DefaultWinPlugin.Tests
                 barrier.SignalAndWait();
                 this.Host.Plugin.RunCommand("menubar", null);
             }));
-            Task.WaitAll(presses.ToArray());
+            await Task.WhenAll(presses);
 
             Assert.Single(Regex.Matches(this.Run(), "LALT down"));
         }
