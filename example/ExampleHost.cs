@@ -86,17 +86,17 @@ namespace Example
         /// </summary>
         public static void Settle()
         {
-            Int64 queued;
+            Int64 finished;
             do
             {
-                queued = Helpers.Queued;
+                finished = Helpers.Finished;
                 Thread.Sleep(150);
-                while (Helpers.Pending > 0)
+                while (Helpers.Pending > 0 || ThreadPool.PendingWorkItemCount > 0)
                 {
                     Thread.Sleep(10);
                 }
             }
-            while (queued != Helpers.Queued);
+            while (finished != Helpers.Finished);
         }
 
         /// <summary>

@@ -47,14 +47,14 @@ namespace Zalbevan
     public static class Helpers
     {
         private static Int32 pending;
-        private static Int64 queued;
+        private static Int64 finished;
 
         /// <summary>
-        /// Host side: handlers queued by BeginInvoke and not finished yet, and all ever queued.
+        /// Host side: handlers queued by BeginInvoke and not finished yet, and all ever finished.
         /// </summary>
         public static Int32 Pending => Volatile.Read(ref pending);
 
-        public static Int64 Queued => Interlocked.Read(ref queued);
+        public static Int64 Finished => Interlocked.Read(ref finished);
 
         public static void Sleep(Int32 milliseconds) => Thread.Sleep(milliseconds);
 
@@ -63,7 +63,6 @@ namespace Zalbevan
         public static void BeginInvoke<T>(EventHandler<T> handler, Object sender, T e)
         {
             Interlocked.Increment(ref pending);
-            Interlocked.Increment(ref queued);
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 try
@@ -76,6 +75,7 @@ namespace Zalbevan
                 }
                 finally
                 {
+                    Interlocked.Increment(ref finished);
                     Interlocked.Decrement(ref pending);
                 }
             });
