@@ -120,16 +120,23 @@ namespace WindowsStandIn
         public static String Format(Single value) => value.ToString("0.00", CultureInfo.InvariantCulture);
 
         /// <summary>
-        /// Sets an endpoint's volume and mute and notifies every registered volume callback, as the
-        /// endpoint volume interface does for a change made by any program.
+        /// Windows refuses a scalar volume outside 0.0 to 1.0.
         /// </summary>
-        internal static void SetEndpointVolume(EndpointState endpoint, Single volume, Boolean mute)
+        private static void CheckVolume(Single volume)
         {
             if (volume < 0 || volume > 1)
             {
                 throw new ArgumentOutOfRangeException(nameof(volume));
             }
+        }
 
+        /// <summary>
+        /// Sets an endpoint's volume and mute and notifies every registered volume callback, as the
+        /// endpoint volume interface does for a change made by any program.
+        /// </summary>
+        internal static void SetEndpointVolume(EndpointState endpoint, Single volume, Boolean mute)
+        {
+            CheckVolume(volume);
             lock (SyncRoot)
             {
                 endpoint.Volume = volume;
@@ -142,11 +149,7 @@ namespace WindowsStandIn
 
         internal static void SetSessionVolume(SessionState session, Single volume, Boolean mute)
         {
-            if (volume < 0 || volume > 1)
-            {
-                throw new ArgumentOutOfRangeException(nameof(volume));
-            }
-
+            CheckVolume(volume);
             lock (SyncRoot)
             {
                 session.Volume = volume;
