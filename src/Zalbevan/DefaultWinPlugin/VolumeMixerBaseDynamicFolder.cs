@@ -328,7 +328,7 @@ namespace Zalbevan.DefaultWinPlugin
             => this.GetItem(actionParameter)?.Icon == null ? ListIcon : null;
 
         public override BitmapImage GetAdjustmentImage(String actionParameter, PluginImageSize imageSize)
-            => this.TryGetItem(actionParameter, out var item) ? BitmapImage.FromArray(item.Icon) : null;
+            => this.TryGetItem(actionParameter, out var item) && item.Icon != null ? BitmapImage.FromArray(item.Icon) : null;
 
         /// <summary>
         /// A muted item shows Muted whatever its stored volume; otherwise the volume is rounded to

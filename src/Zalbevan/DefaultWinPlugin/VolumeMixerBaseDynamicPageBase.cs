@@ -186,7 +186,7 @@ namespace Zalbevan.DefaultWinPlugin
         protected override BitmapImage GetAdjustmentImage(String actionParameter, PluginImageSize imageSize) => this.GetActionImage(actionParameter, imageSize);
 
         private BitmapImage GetActionImage(String actionParameter, PluginImageSize imageSize)
-            => this.TryGetItem(actionParameter, out var item) ? BitmapImage.FromArray(item.Icon) : null;
+            => this.TryGetItem(actionParameter, out var item) && item.Icon != null ? BitmapImage.FromArray(item.Icon) : null;
 
         /// <summary>
         /// Only the string carries the value: the numeric value is always 0, and a muted item shows
