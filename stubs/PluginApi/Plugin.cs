@@ -90,7 +90,7 @@ namespace Zalbevan
 
         public String Description { get; }
 
-        public static BitmapImage FromArray(Byte[] data) => data == null ? null : new BitmapImage(data, $"image {data.Length} bytes");
+        public static BitmapImage FromArray(Byte[] data) => new BitmapImage(data ?? throw new ArgumentNullException(nameof(data)), $"image {data.Length} bytes");
 
         public override String ToString() => this.Description;
     }
