@@ -105,10 +105,10 @@ namespace DefaultWinPlugin.Tests
         }
 
         [Fact]
-        public void Application_ClosesOnTheDeviceRemovedError_KeepsOnOthers_AndADisconnectRelists()
+        public void Application_ClosesOnTheDeviceInvalidatedError_KeepsOnOthers_AndADisconnectRelists()
         {
             this.Run("Volume open");
-            Machine.Session(Player).Error = unchecked((Int32)0x887a0005);
+            Machine.Session(Player).Error = unchecked((Int32)0x88890004);
             Machine.Session(Browser).Error = unchecked((Int32)0x80004005);
             Machine.ChangeSessionVolume(Player, 0.5f, false);
             Machine.ChangeSessionVolume(Browser, 0.5f, false);

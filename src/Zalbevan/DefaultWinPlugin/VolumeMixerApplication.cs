@@ -172,9 +172,9 @@ namespace Zalbevan.DefaultWinPlugin
             {
                 Tracer.Error(ex, $"VolumeMixerApplication.HandleConnectionIssue() - Error: 0x{(UInt32)ex.ErrorCode:x}, for pid {this.Id}: ");
 
-                // Only this COM error code closes the item. Every other failure is logged and the
-                // session is kept.
-                if ((UInt32)ex.ErrorCode == 0x887a0005)
+                // Only the audio device invalidated code (AUDCLNT_E_DEVICE_INVALIDATED) closes the
+                // item. Every other failure is logged and the session is kept.
+                if ((UInt32)ex.ErrorCode == 0x88890004)
                 {
                     this.Close();
                 }
