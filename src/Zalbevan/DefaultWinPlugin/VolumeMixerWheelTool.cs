@@ -55,7 +55,10 @@ namespace Zalbevan.DefaultWinPlugin
                 this.defaultDevice = null;
             }
 
-            this.volumeMixer = VolumeMixerSingleton.ReleaseInstance();
+            if (this.volumeMixer != null)
+            {
+                this.volumeMixer = VolumeMixerSingleton.ReleaseInstance();
+            }
         }
 
         #region Methods
