@@ -11,6 +11,7 @@ namespace Zalbevan.DefaultWinPlugin
     {
         private VolumeMixerDevices _volumeMixerDevices;
         private readonly Boolean _isInputDevice;
+        private readonly Object _updateLock = new Object();
 
         private EventHandler<EventArgs> _deviceChanged;
 
@@ -44,9 +45,16 @@ namespace Zalbevan.DefaultWinPlugin
 
         /// <summary>
         /// There is no direction filter here, so a change in the other direction re-reads this
-        /// direction's default, which IsSameDeviceAs then turns into a no-op.
+        /// direction's default, which IsSameDeviceAs then turns into a no-op. Changes reported on
+        /// several threads at once are applied one at a time.
         /// </summary>
-        private void OnDefaultDeviceChanged(Object sender, VolumeMixerDeviceEventArgs e) => this.UpdateDefaultDevice(true);
+        private void OnDefaultDeviceChanged(Object sender, VolumeMixerDeviceEventArgs e)
+        {
+            lock (this._updateLock)
+            {
+                this.UpdateDefaultDevice(true);
+            }
+        }
 
         /// <summary>
         /// Three outcomes: no default closes the base device, the same device does nothing, and a
