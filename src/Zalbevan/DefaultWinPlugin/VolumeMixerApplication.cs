@@ -203,7 +203,7 @@ namespace Zalbevan.DefaultWinPlugin
         /// The event carries the item's cached values, because the new state itself is only written
         /// to the trace.
         /// </summary>
-        public void OnStateChanged(AudioSessionStateKind state)
+        public void OnStateChanged(AudioSessionState state)
         {
             Tracer.Verbose($"VolumeMixerApplication.OnStateChanged() - state: {state}, pid: {this.Id}");
 

@@ -1,8 +1,6 @@
 /*
- * The state of an audio session. AudioSessionStateKind is the same type under a second name.
+ * The state of an audio session.
  */
-global using AudioSessionStateKind = Zalbevan.DefaultWinPlugin.Audio.AudioSessionState;
-
 namespace Zalbevan.DefaultWinPlugin.Audio
 {
     public enum AudioSessionState

@@ -14,7 +14,7 @@ namespace Zalbevan.DefaultWinPlugin.Audio
 
         void OnIconPathChanged(String iconPath);
 
-        void OnStateChanged(AudioSessionStateKind state);
+        void OnStateChanged(AudioSessionState state);
 
         void OnDisconnected(AudioSessionDisconnectCause cause);
     }
