@@ -162,14 +162,14 @@ namespace Zalbevan.DefaultWinPlugin
                 // Scales the float and rounds it with Math.Round's default to-even rule, so 42.5
                 // becomes 42 and 43.5 becomes 44. The result is then capped at MaxVolume, and no
                 // lower bound is applied.
-                var aVolume = Math.Min(Convert.ToInt32(Math.Round((Double)(volume * VolumeItemScale))), MaxVolume);
+                var newVolume = Math.Min(Convert.ToInt32(Math.Round(volume * VolumeItemScale)), MaxVolume);
 
-                var hasVolumeChanged = this.Volume != aVolume;
+                var hasVolumeChanged = this.Volume != newVolume;
                 var hasMuteChanged = this.Mute != mute;
 
                 if (hasVolumeChanged)
                 {
-                    this.Volume = aVolume;
+                    this.Volume = newVolume;
                 }
                 if (hasMuteChanged)
                 {
@@ -205,9 +205,7 @@ namespace Zalbevan.DefaultWinPlugin
                 if (String.IsNullOrEmpty(iconPath) == false)
                 {
                     using var icon = ResourceFile.ExtractIcon(iconPath, true);
-                    var data = icon?.ToArray();
-
-                    return data;
+                    return icon?.ToArray();
                 }
             }
             catch (Exception ex)
