@@ -32,8 +32,6 @@ namespace Zalnenor
                             continue;
                         }
 
-                        var instanceName = managementObject["InstanceName"] as String;
-
                         // WmiSetBrightness takes a timeout and then the target level, so
                         // UInt32.MaxValue goes in the timeout slot and the caller's value is the
                         // level.
@@ -91,7 +89,7 @@ namespace Zalnenor
         {
             var scope = new ManagementScope("root\\WMI");
 
-            var query = new ObjectQuery($"SELECT * FROM WmiMonitorBrightness");
+            var query = new ObjectQuery("SELECT * FROM WmiMonitorBrightness");
 
             using (var searcher = new ManagementObjectSearcher(scope, query))
             {
