@@ -60,7 +60,6 @@ namespace Zalbevan.DefaultWinPlugin
             // A missing resource file makes loading throw.
             Tracer.ThrowIfNull(fileName);
 
-            var ret = true;
             using (var sr = new StringReader(EmbeddedResources.ReadTextFile(fileName)))
             {
                 var currCategoryName = "";
@@ -87,19 +86,19 @@ namespace Zalbevan.DefaultWinPlugin
                         continue;
                     }
 
-                    var t = line.SplitCsv(',');
+                    var fields = line.SplitCsv(',');
 
                     // Each row must have exactly two fields, the URI then the display name, or
                     // loading throws.
-                    Tracer.ThrowIf(t.Length != 2);
+                    Tracer.ThrowIf(fields.Length != 2);
 
                     // Duplicate URIs, compared ignoring case, overwrite earlier ones, so the last
                     // row wins along with its category.
-                    this._cache[t[0]] = new SettingsEntry(currCategoryName, t[0], t[1]);
+                    this._cache[fields[0]] = new SettingsEntry(currCategoryName, fields[0], fields[1]);
                 }
             }
 
-            return ret;
+            return true;
         }
 
         protected override String GetCommandDisplayName(String actionParameter, PluginImageSize imageSize)
@@ -127,18 +126,15 @@ namespace Zalbevan.DefaultWinPlugin
 
             // Categories are made distinct ignoring case, and the first spelling seen becomes the
             // node label.
-            foreach (var ct in this._cache.Values.Select(itm => itm.CategoryName).Distinct(StringExtensions.StringComparerNoCase))
+            foreach (var categoryName in this._cache.Values.Select(itm => itm.CategoryName).Distinct(StringExtensions.StringComparerNoCase))
             {
-                PluginProfileActionTreeNode nd;
-
-                var ct1 = ct;
-                nd = tree.Root.AddNode(ct, null);
+                var node = tree.Root.AddNode(categoryName, null);
 
                 // Rescans the whole cache for each category, so entries whose category differs
                 // only in case share one node.
-                foreach (var item in this._cache.Values.Where(itm => itm.CategoryName.EqualsNoCase(ct1)))
+                foreach (var item in this._cache.Values.Where(itm => itm.CategoryName.EqualsNoCase(categoryName)))
                 {
-                    nd.AddItem(item.ApplicationUri, item.ApplicationName, null);
+                    node.AddItem(item.ApplicationUri, item.ApplicationName, null);
                 }
             }
 
