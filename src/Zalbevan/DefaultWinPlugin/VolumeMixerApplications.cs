@@ -64,7 +64,7 @@ namespace Zalbevan.DefaultWinPlugin
             // With AutoReset false the timer fires once per restart, 100 ms after the last
             // Update(true).
             this._updateTimer = new Timer(100);
-            this._updateTimer.Elapsed += (a, b) => UpdateDelayed();
+            this._updateTimer.Elapsed += (sender, e) => UpdateDelayed();
             this._updateTimer.AutoReset = false;
         }
 
@@ -279,17 +279,17 @@ namespace Zalbevan.DefaultWinPlugin
                                 continue;
                             }
 
-                            var processIdentifier = session.InstanceIdentifier;
+                            var instanceIdentifier = session.InstanceIdentifier;
 
                             // In case of sessions that get re-created (expired) we might have duplicates
-                            if (dictionary.ContainsKey(processIdentifier))
+                            if (dictionary.ContainsKey(instanceIdentifier))
                             {
                                 SafeDisposeSession(session);
                                 continue;
                             }
 
                             // Only sessions that passed every check reach the dictionary.
-                            dictionary[processIdentifier] = session;
+                            dictionary[instanceIdentifier] = session;
                         }
                         catch (Exception ex)
                         {
