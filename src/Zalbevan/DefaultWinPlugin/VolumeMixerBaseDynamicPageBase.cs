@@ -116,14 +116,14 @@ namespace Zalbevan.DefaultWinPlugin
         {
             var names = new List<String>();
 
-            this.AddAction(this.defaultDevice.Id, controlActionType, ref names);
+            this.AddAction(this.defaultDevice.Id, controlActionType, names);
 
             var applications = this.applications.GetAll();
             foreach (var application in applications)
             {
                 if (application.IsSystemSounds)
                 {
-                    this.AddAction(application.Id, controlActionType, ref names);
+                    this.AddAction(application.Id, controlActionType, names);
                     // The break keeps only the first System Sounds session, whereas the folder
                     // lists every one.
                     break;
@@ -134,7 +134,7 @@ namespace Zalbevan.DefaultWinPlugin
             {
                 if (!application.IsSystemSounds)
                 {
-                    this.AddAction(application.Id, controlActionType, ref names);
+                    this.AddAction(application.Id, controlActionType, names);
                 }
             }
 
@@ -243,7 +243,7 @@ namespace Zalbevan.DefaultWinPlugin
         /// Rotate controls get an adjustment string; every other control type, presses included,
         /// gets a command string.
         /// </summary>
-        private void AddAction(String actionParameter, DeviceControlActionType controlActionType, ref List<String> names)
+        private void AddAction(String actionParameter, DeviceControlActionType controlActionType, List<String> names)
         {
             names.Add(controlActionType switch
             {
