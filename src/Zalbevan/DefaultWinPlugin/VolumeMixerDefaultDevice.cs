@@ -32,7 +32,7 @@ namespace Zalbevan.DefaultWinPlugin
             this._volumeMixerDevices.DefaultDeviceChanged += this.OnDefaultDeviceChanged;
         }
 
-        public void Close()
+        public new void Close()
         {
             base.Close();
 
