@@ -12,6 +12,6 @@ internal static class AudioEndpointExtensions
     public static Boolean IsSameAs(this IAudioEndpoint thisDevice, IAudioEndpoint otherDevice)
     {
         var thisDeviceId = thisDevice?.Id;
-        return thisDeviceId.IsNullOrEmpty() ? false : thisDeviceId.EqualsNoCase(otherDevice?.Id);
+        return !thisDeviceId.IsNullOrEmpty() && thisDeviceId.EqualsNoCase(otherDevice?.Id);
     }
 }

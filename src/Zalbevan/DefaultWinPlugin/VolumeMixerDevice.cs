@@ -62,7 +62,7 @@ namespace Zalbevan.DefaultWinPlugin
 
         protected bool IsSameDeviceAs(IAudioEndpoint endpoint)
         {
-            return this._endpoint != null ? this._endpoint == endpoint : false;
+            return this._endpoint != null && this._endpoint == endpoint;
         }
 
         protected override void SetVolumeInternal(Single volume)
