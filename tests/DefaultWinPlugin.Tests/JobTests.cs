@@ -1,5 +1,5 @@
 /*
- * One test a job of shared/DESIGN.md's table, each started the way the host starts it.
+ * One test a job the plugin does, each started the way the host starts it.
  */
 namespace DefaultWinPlugin.Tests
 {
